@@ -105,6 +105,18 @@ namespace Backend.Tests
             Assert.AreEqual(result, 1);
         }
 
+        [TestMethod()]
+        public void FailedCallReturnsErrorTextTest()
+        {
+            InitDatabase();
+            using (Ops ops = new Ops())
+            {
+                StringAssert.StartsWith(ops.PostOrder(ip0, "not json", address), "ERROR: msg -> ");
+                StringAssert.Contains(ops.MonitorOrder(99), " ;;;; st -> ");
+                Assert.AreEqual("14", ops.ReadOpenOrdersCount());
+            }
+        }
+
         public void InitDatabase()
         {
             using (Ops ops = new Ops())
