@@ -10,7 +10,12 @@ using (Ops ops = new Ops())
     Console.WriteLine("ClearDatabase: " + ops.ClearDatabase());
     string id1 = ops.PostOrder("127.0.0.1", order, address);
     Console.WriteLine("PostOrder: " + id1);
-    Console.WriteLine("PostOrder: " + ops.PostOrder("127.0.0.2", order, address));
+    string id2 = ops.PostOrder("127.0.0.2", order, address);
+    Console.WriteLine("PostOrder: " + id2);
+    Console.WriteLine("PostOrder: " + ops.PostOrder("127.0.0.3", order, address));
+    Console.WriteLine("ReadOpenOrdersCount: " + ops.ReadOpenOrdersCount());
+    Console.WriteLine("CancelOrder " + id2 + ": " + ops.CancelOrder(long.Parse(id2)));
+    Console.WriteLine("MonitorOrder " + id2 + ": " + ops.MonitorOrder(long.Parse(id2)));
     Console.WriteLine("TotalCost: " + ops.TotalCost(order));
     Console.WriteLine("MonitorOrder " + id1 + ": " + ops.MonitorOrder(long.Parse(id1)));
     Console.WriteLine("ReadOpenOrdersCount: " + ops.ReadOpenOrdersCount());

@@ -49,6 +49,18 @@ namespace Backend.Tests
         }
 
         [TestMethod()]
+        public void CancelOrderTest()
+        {
+            InitDatabase();
+            using (Ops ops = new Ops())
+            {
+                Assert.AreEqual("OK", ops.CancelOrder(5));
+                Assert.AreEqual("13", ops.ReadOpenOrdersCount());
+                Assert.AreEqual("0", ops.MonitorOrder(5));
+            }
+        }
+
+        [TestMethod()]
         public void ReadOpenOrdersCountTest()
         {
             int count = 0;

@@ -59,7 +59,17 @@ namespace Backend
 
         public string CancelOrder(long rowid)
         {
-            return "OK";
+            try
+            {
+                string cmd = "update orders set status = 0 where rowid = @rowid;";
+                OpenConnection();
+                this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
+                this.dbCmd.Parameters.AddWithValue("@rowid", rowid);
+                this.dbCmd.ExecuteNonQuery();
+                return "OK";
+            }
+            catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
+            catch (Exception e) { return GetErrorMsg(e.Message, e.StackTrace); }
         }
 
         public string UpdateOrder(long rowid, int status)
