@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Backend.Tests
@@ -95,6 +96,11 @@ namespace Backend.Tests
             using (Ops ops = new Ops())
             {
                 result = ops.TotalCost(order);
+                // Prices carry a dot whatever the server's culture.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try { Assert.AreEqual(62.97, ops.TotalCost(order)); }
+                finally { CultureInfo.CurrentCulture = culture; }
             }
             // 18.99 + 23.99 + 19.99 = 62.97; compared as a double with no tolerance, so any
             // rounding difference in the sum fails the test.

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 
 namespace Backend
@@ -147,7 +148,7 @@ namespace Backend
         {
             double total = 0.0;
             List<Order> orders = JsonConvert.DeserializeObject<List<Order>>(json);
-            foreach (Order order in orders) total += Double.Parse(order.cost);
+            foreach (Order order in orders) total += Double.Parse(order.cost, CultureInfo.InvariantCulture);
             return total;           
         }
 
