@@ -32,6 +32,7 @@ namespace Backend
                 double total = TotalCost(jorder);
                 string cmd = "insert into orders values(@ip, @order, @adr, 1, @total, datetime());";
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 this.dbCmd.Parameters.AddWithValue("@ip", ip ?? string.Empty);
                 this.dbCmd.Parameters.AddWithValue("@order", jorder);
@@ -50,6 +51,7 @@ namespace Backend
             {
                 string cmd = "select status from orders where rowid = {0};".FormatEx(rowid);
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 object obj = this.dbCmd.ExecuteScalar();
                 return obj.ToString();
@@ -64,6 +66,7 @@ namespace Backend
             {
                 string cmd = "update orders set status = 0 where rowid = @rowid;";
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 this.dbCmd.Parameters.AddWithValue("@rowid", rowid);
                 this.dbCmd.ExecuteNonQuery();
@@ -79,6 +82,7 @@ namespace Backend
             {
                 string cmd = "update orders set status = {0} where rowid = {1};".FormatEx(status, rowid);
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 int m = this.dbCmd.ExecuteNonQuery();
                 return m.ToString();
@@ -93,6 +97,7 @@ namespace Backend
             {
                 string cmd = "select count(*) from orders where status = 1;";
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 object obj = this.dbCmd.ExecuteScalar();
                 return obj.ToString();
@@ -114,6 +119,7 @@ namespace Backend
                 string a = null;
                 List<OpenOrder> orders1 = new List<OpenOrder>();
                 OpenConnection();
+                this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
                 SQLiteDataReader reader = this.dbCmd.ExecuteReader();
                 while (reader.Read())
@@ -127,6 +133,7 @@ namespace Backend
                 reader.Close();
                 string ids_delimited = string.Join<long>(",", ids);
                 cmd = "update orders set status = 2 where rowid in ({0});".FormatEx(ids_delimited);
+                this.dbCmd?.Dispose();
                 using(this.dbCmd = new SQLiteCommand(cmd, this.dbConn))
                 {
                     this.dbCmd.ExecuteNonQuery();
@@ -166,6 +173,7 @@ namespace Backend
         {
             string cmd = "delete from orders;";
             OpenConnection();
+            this.dbCmd?.Dispose();
             this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
             int result = this.dbCmd.ExecuteNonQuery();
             return result;
