@@ -110,14 +110,14 @@ namespace Backend
         {
             try
             {
-                int i1 = 2;
-                int i2 = 3;
+                int orderColumn = 2;
+                int addressColumn = 3;
                 string cmd = "select rowid,* from orders where status = 1 order by dtc asc;";
                 List<long> ids = new List<long>();
                 long id = 0;
-                string o = null;
-                string a = null;
-                List<OpenOrder> orders1 = new List<OpenOrder>();
+                string order = null;
+                string address = null;
+                List<OpenOrder> openOrders = new List<OpenOrder>();
                 OpenConnection();
                 this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
@@ -126,9 +126,9 @@ namespace Backend
                 {
                     id = reader.GetInt64(0);
                     ids.Add(id);
-                    o = reader.IsDBNull(i1) ? "n/a" : reader.GetString(i1);
-                    a = reader.IsDBNull(i2) ? "n/a" : reader.GetString(i2);
-                    orders1.Add(new OpenOrder(id, o, a));
+                    order = reader.IsDBNull(orderColumn) ? "n/a" : reader.GetString(orderColumn);
+                    address = reader.IsDBNull(addressColumn) ? "n/a" : reader.GetString(addressColumn);
+                    openOrders.Add(new OpenOrder(id, order, address));
                 }
                 reader.Close();
                 string ids_delimited = string.Join<long>(",", ids);
@@ -138,7 +138,7 @@ namespace Backend
                 {
                     this.dbCmd.ExecuteNonQuery();
                 }
-                string json = JsonConvert.SerializeObject(orders1);
+                string json = JsonConvert.SerializeObject(openOrders);
                 return json;
             }
             catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
