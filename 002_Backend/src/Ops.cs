@@ -53,8 +53,7 @@ namespace Backend
                 OpenConnection();
                 this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
-                object obj = this.dbCmd.ExecuteScalar();
-                return obj.ToString();
+                return this.dbCmd.ExecuteScalar().ToString();
             }
             catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
             catch (Exception e) { return GetErrorMsg(e.Message, e.StackTrace); }
@@ -84,8 +83,7 @@ namespace Backend
                 OpenConnection();
                 this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
-                int m = this.dbCmd.ExecuteNonQuery();
-                return m.ToString();
+                return this.dbCmd.ExecuteNonQuery().ToString();
             }
             catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
             catch (Exception e) { return GetErrorMsg(e.Message, e.StackTrace); }
@@ -99,8 +97,7 @@ namespace Backend
                 OpenConnection();
                 this.dbCmd?.Dispose();
                 this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
-                object obj = this.dbCmd.ExecuteScalar();
-                return obj.ToString();
+                return this.dbCmd.ExecuteScalar().ToString();
             }
             catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
             catch (Exception e) { return GetErrorMsg(e.Message, e.StackTrace); }
@@ -138,8 +135,7 @@ namespace Backend
                 {
                     this.dbCmd.ExecuteNonQuery();
                 }
-                string json = JsonConvert.SerializeObject(openOrders);
-                return json;
+                return JsonConvert.SerializeObject(openOrders);
             }
             catch (SQLiteException e) { return GetErrorMsg(e.Message, e.StackTrace); }
             catch (Exception e) { return GetErrorMsg(e.Message, e.StackTrace); }
@@ -175,8 +171,7 @@ namespace Backend
             OpenConnection();
             this.dbCmd?.Dispose();
             this.dbCmd = new SQLiteCommand(cmd, this.dbConn);
-            int result = this.dbCmd.ExecuteNonQuery();
-            return result;
+            return this.dbCmd.ExecuteNonQuery();
         }
     }
 
